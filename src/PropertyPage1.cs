@@ -181,7 +181,7 @@ namespace SetFrom {
             {
                 // The comparison ignores leading and trailing spaces, because Apply saves trimmed
                 // text.
-                isDirty = OlOrigFrom.Trim() != textBoxFrom.Text.Trim();
+                isDirty = OlOrigFrom.Trim() != textBoxFrom.Text.Trim() || OlOrigReplyTo.Trim() != textBoxReplyTo.Text.Trim();
                 base.OnStatusChange();
             }
         }
@@ -190,7 +190,7 @@ namespace SetFrom {
         {
             if (blnRealClick)
             {
-                isDirty = OlOrigReplyTo.Trim() != textBoxReplyTo.Text.Trim();
+                isDirty = OlOrigFrom.Trim() != textBoxFrom.Text.Trim() || OlOrigReplyTo.Trim() != textBoxReplyTo.Text.Trim();
                 base.OnStatusChange();
             }
         }
@@ -223,7 +223,8 @@ namespace SetFrom {
             // 
             // linkLabel1
             // 
-            this.linkLabel1.Location = new System.Drawing.Point(327, 394);
+            this.linkLabel1.AutoSize = true;
+            this.linkLabel1.Location = new System.Drawing.Point(263, 394);
             this.linkLabel1.Name = "linkLabel1";
             this.linkLabel1.Size = new System.Drawing.Size(101, 13);
             this.linkLabel1.TabIndex = 21;
