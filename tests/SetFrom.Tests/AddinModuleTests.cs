@@ -2,7 +2,6 @@ using System.Linq;
 using System.Text;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
-using SetFrom;
 using Xunit;
 
 // AddinModule.CurrentInstance is static: the tests run one at a time.
