@@ -53,6 +53,13 @@ namespace SetFrom.Tests
         private static string[] ReplyRecipients(MailItem mail) =>
             Enumerable.Range(1, mail.ReplyRecipients.Count).Select(i => mail.ReplyRecipients.Item(i).Name).ToArray();
 
+        private static void AssertDefaultsApplied(MailItem mail, string subject)
+        {
+            Assert.Equal(From, mail.Sender.Address);
+            Assert.Equal(new[] { ReplyTo }, ReplyRecipients(mail));
+            Assert.Equal(subject, mail.Subject);
+        }
+
         [Fact]
         public void RegisterEntersTheAddinInOutlooksListAndUnregisterTakesItOut()
         {
@@ -77,9 +84,7 @@ namespace SetFrom.Tests
 
             var mail = NewMail(app, "Hello");
 
-            Assert.Equal(From, mail.Sender.Address);
-            Assert.Equal(new[] { ReplyTo }, ReplyRecipients(mail));
-            Assert.Equal("[SetFrom DEMO] Hello", mail.Subject);
+            AssertDefaultsApplied(mail, "[SetFrom DEMO] Hello");
         }
 
         [Fact]
@@ -90,9 +95,7 @@ namespace SetFrom.Tests
 
             app.OnInspectorActivate(mail.GetInspector);
 
-            Assert.Equal(From, mail.Sender.Address);
-            Assert.Equal(new[] { ReplyTo }, ReplyRecipients(mail));
-            Assert.Equal("[SetFrom DEMO] Hello", mail.Subject);
+            AssertDefaultsApplied(mail, "[SetFrom DEMO] Hello");
         }
 
         [Fact]
@@ -122,9 +125,7 @@ namespace SetFrom.Tests
 
             app.OnInlineResponse(reply);
 
-            Assert.Equal(From, reply.Sender.Address);
-            Assert.Equal(new[] { ReplyTo }, ReplyRecipients(reply));
-            Assert.Equal("[SetFrom DEMO] RE: Lunch", reply.Subject);
+            AssertDefaultsApplied(reply, "[SetFrom DEMO] RE: Lunch");
         }
 
         [Fact]
