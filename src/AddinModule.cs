@@ -279,12 +279,18 @@ namespace SetFrom {
                     Object OlItem = insp.CurrentItem;
                     if (OlItem != null)
                     {
-                        HandleNewItem(OlItem);
-                        // The item and the inspector are released right away, so no COM references
-                        // to them are held between activations.
-                        Marshal.ReleaseComObject(OlItem);
+                        try
+                        {
+                            HandleNewItem(OlItem);
+                        }
+                        finally
+                        {
+                            // The item is released right away, so no COM reference to it is held
+                            // between activations. The inspector is the event's own, and Add-in
+                            // Express releases it.
+                            Marshal.ReleaseComObject(OlItem);
+                        }
                     }
-                    Marshal.ReleaseComObject(insp);
                 }
             }
             catch { }
@@ -362,8 +368,8 @@ namespace SetFrom {
                     Microsoft.Office.Interop.Outlook.Inspector OlInsp = null;
                     try
                     {
-                        // GetInspector is only a probe. If it throws, the mail item is still
-                        // released first, and then the exception is raised after the release.
+                        // GetInspector is only a probe. If it throws, the exception is raised
+                        // at the end. The caller releases the mail item it handed in.
                         OlInsp = OlMailItem.GetInspector;
                     }
                     catch {
@@ -382,12 +388,6 @@ namespace SetFrom {
                         }
                     }
                 }
-
-                try
-                {
-                    Marshal.ReleaseComObject(OlMailItem);
-                }
-                catch { }
 
                 if (!flag)
                 {
@@ -467,8 +467,8 @@ namespace SetFrom {
                 Object ol = itemObject;
                 if (ol != null)
                 {
+                    // The item is the event's own, and Add-in Express releases it.
                     HandleNewItem(ol);
-                    Marshal.ReleaseComObject(ol);
                 }
             }
             catch { }
