@@ -298,7 +298,7 @@ namespace SetFrom {
 
         private void HandleNewItem(Object itemObject)
         {
-            Boolean flag = true;
+            Boolean hasInspector = true;
 
             Microsoft.Office.Interop.Outlook.MailItem OlMailItem = null;
             try
@@ -373,10 +373,10 @@ namespace SetFrom {
                         OlInsp = OlMailItem.GetInspector;
                     }
                     catch {
-                        flag = false;
+                        hasInspector = false;
                     }
 
-                    if (flag)
+                    if (hasInspector)
                     {
                         if (OlInsp != null)
                         {
@@ -389,7 +389,7 @@ namespace SetFrom {
                     }
                 }
 
-                if (!flag)
+                if (!hasInspector)
                 {
                     // Both callers catch this exception, so it only cuts their handling short.
                     throw new System.Exception("No inspector");
