@@ -464,11 +464,10 @@ namespace SetFrom {
         {
             try
             {
-                Object ol = itemObject;
-                if (ol != null)
+                if (itemObject != null)
                 {
                     // The item is the event's own, and Add-in Express releases it.
-                    HandleNewItem(ol);
+                    HandleNewItem(itemObject);
                 }
             }
             catch { }

@@ -111,7 +111,7 @@ namespace SetFrom {
             isDirty = false;
             // Tells the host that the dirty state changed, so its Apply button updates.
             base.OnStatusChange();
-            DialogResult dr = MessageBox.Show("The operation you selected will not complete until you quit and restart Outlook", "SetFrom", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show("The operation you selected will not complete until you quit and restart Outlook", "SetFrom", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         private void PropertyPage1_Dirty(object sender, ADXDirtyEventArgs e)
